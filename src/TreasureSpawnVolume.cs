@@ -1,0 +1,52 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks a collider as an area where treasure may spawn; the collider becomes a trigger so it never
+/// blocks movement.
+/// </summary>
+public class TreasureSpawnVolume : MonoBehaviour {
+    private Collider spawnVolume;
+
+    private void Awake() {
+        spawnVolume = this.GetComponent<Collider>();
+        if (spawnVolume == null) {
+            Debug.LogError("Treasure spawn volume \"" + this.name + "\" has no spawn volume! Disabling...");
+            this.gameObject.SetActive(false);
+            return;
+        }
+        spawnVolume.isTrigger = true;
+    }
+
+    void Start() {
+        // Registered in Start rather than Awake so the manager's Awake has already set Singleton.
+        TreasureManager.Singleton.RegisterSpawnVolume(this);
+    }
+
+    public Vector3 GetRandomPosition() {
+        var randomPos = RandomPointInCollider(spawnVolume);
+        return randomPos;
+    }
+
+    /// <summary>
+    /// Samples the axis-aligned bounds and keeps the point only if ClosestPoint returns it
+    /// unchanged, meaning it lies inside the collider. After five failed retries it returns the
+    /// collider's transform position.
+    /// </summary>
+    public static Vector3 RandomPointInCollider(Collider bounds, int recursionLevel=0) {
+        var position = new Vector3(
+            Random.Range(bounds.bounds.min.x, bounds.bounds.max.x),
+            Random.Range(bounds.bounds.min.y, bounds.bounds.max.y),
+            Random.Range(bounds.bounds.min.z, bounds.bounds.max.z)
+        );
+         
+        if (position != bounds.ClosestPoint(position) && recursionLevel < 5) {
+            position = RandomPointInCollider(bounds, recursionLevel + 1);
+        }
+        else if (recursionLevel >= 5) {
+            Debug.LogError(string.Format("Failed to spawn a point in collider \"{0}\" - hit maximum number of tries {1}. Is the collider configured properly?",
+                bounds.name, 5));
+            return bounds.transform.position;
+        }
+        return position;
+    }
+}
