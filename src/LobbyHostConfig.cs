@@ -83,8 +83,8 @@ public class LobbyHostConfig : LobbySubmenu {
         playerName.interactable = interactable;
         serverName.interactable = interactable;
         maxPlayers.interactable = interactable;
-        // Re-enabling with true turns the start button on even if the names are blank.
-        startButton.interactable = interactable;
+        // Re-enabling keeps the start button off while either name is blank.
+        startButton.interactable = interactable && !string.IsNullOrWhiteSpace(serverName.text) && !string.IsNullOrWhiteSpace(playerName.text);
         backButton.interactable = interactable;
         if (inStartButtonText != null) startButtonText.text = inStartButtonText;
     }

@@ -63,7 +63,7 @@ public class LobbyServerList : LobbySubmenu
     public void ToggleInteraction(bool interactable, string inJoinButtonText = null)
     {
         playerName.interactable = interactable;
-        joinButton.interactable = interactable;
+        joinButton.interactable = interactable && !string.IsNullOrWhiteSpace(playerName.text) && selectedEntry != null;
         backButton.interactable = interactable;
 
         if (inJoinButtonText != null) {
@@ -128,8 +128,7 @@ public class LobbyServerList : LobbySubmenu
         // Clears the reference only; entries are destroyed below, so their highlight is not reset.
         ClearSelection();
 
-        // Sets join back to interactable; ClearSelection before it turned it off, so the later
-        // selection checks are what reapply the rule.
+        // Re-enables the menu; join stays off until an entry is selected again.
         ToggleInteraction(true, "JOIN");
         loadingOverlay.gameObject.SetActive(false);
         noServersOverlay.gameObject.SetActive(false);

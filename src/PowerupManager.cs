@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UdpKit.Platform.Photon;
 
 public class PowerupManager : Bolt.GlobalEventListener
 {
