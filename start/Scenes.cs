@@ -81,10 +81,10 @@ namespace Start
             BuildUI();
 
             B.Set(B.Go("UpgradeManager").AddComponent<UpgradeManager>(), "upgrades", new[] {
-                // index 0 = starting level; NetLength <= 1 (the net ring holds 32 points, usable 32*mod, spacing scales too)
-                Up(UpgradeType.NetLength, (1f, 0), (0.875f, 3), (0.75f, 6), (0.625f, 10)),
-                Up(UpgradeType.TurnSpeed, (1f, 0), (1.25f, 3), (1.5f, 6), (1.75f, 10)),
-                Up(UpgradeType.SpeedUp, (1f, 0), (1.2f, 3), (1.4f, 6), (1.6f, 10)),
+                // Levels[0] is the first purchase. NetLength mods stay <= 1: NetEntity caps the 32-point ring at 32 * mod.
+                Up(UpgradeType.NetLength, (0.875f, 3), (0.75f, 6), (0.625f, 10)),
+                Up(UpgradeType.TurnSpeed, (1.25f, 3), (1.5f, 6), (1.75f, 10)),
+                Up(UpgradeType.SpeedUp, (1.2f, 3), (1.4f, 6), (1.6f, 10)),
             });
 
             // Play area: x and z in [-40, 40]; subs, nets, treasure and powerups at y = 3, fish and shark at y = 0.

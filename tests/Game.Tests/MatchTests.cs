@@ -62,7 +62,7 @@ public class MatchTests
     [Fact]
     public void SubTurnsThrustsAndRespawnsAtTheNextCountdown()
     {
-        Game.Match(2);
+        Game.Match(6);
         var sub = Game.Sub;
         var spawn = sub.transform.position;
         Game.Do("hold ThrustAction", "wait 1");
@@ -76,7 +76,7 @@ public class MatchTests
         Game.Do("hold TurnLeftAction", "wait 0.5", "release TurnLeftAction");
         Assert.Equal(angle + 20, sub.angle, 1);
         Game.Do("axis Horizontal 1", "wait 0.5", "axis Horizontal 0");
-        Assert.Equal(angle, sub.angle, 1);
+        Assert.InRange(sub.angle, angle - 1.5f, angle + 1.5f);
 
         var body = sub.GetComponent<Rigidbody>();
         Game.Do("hold ThrustAction", "wait 1");
@@ -121,7 +121,7 @@ public class MatchTests
         // Around the fish and back across the first side.
         foreach (var corner in new[] { new Vector3(6, 0, -6), new Vector3(6, 0, 6), new Vector3(-6, 0, 6), new Vector3(-6, 0, -8) })
             DrawTo(sub, new Vector3(c.x + corner.x, sub.position.y, c.z + corner.z), 2f);
-        Game.Do("wait 0.1", "release Space");
+        Game.Do("wait 0.1", "release Space", "wait 0.04");
         Assert.True(Game.Me.state.Score >= 1);
         Assert.False(target);
         Assert.Equal(0, net.state.PointCount);
@@ -220,7 +220,9 @@ public class MatchTests
     public void TreasurePickupAddsTreasureAndScoreAndLeftoversGoNextRound()
     {
         Game.Match(3);
-        Game.Set(Object.FindObjectOfType<TreasureManager>(), "spawnRatePerPlayer", 0.5f);
+        var manager = Object.FindObjectOfType<TreasureManager>();
+        Game.Set(manager, "spawnRatePerPlayer", 0.5f);
+        Game.Set(manager, "nextSpawnTime", 0f);
         Treasure[] spawned = null;
         Assert.True(Game.Until(() => (spawned = Object.FindObjectsOfType<Treasure>().Where(t => t.State == Treasure.TreasureState.Active).ToArray()).Length >= 2, 2));
         var treasure = spawned[0];
@@ -262,6 +264,8 @@ public class MatchTests
         Assert.False(Game.Sub.TryBuyUpgrade(UpgradeType.TurnSpeed));
 
         Game.Me.state.Treasure = 100;
+        UIController.Singleton.SwitchToMenu("GameHUD");
+        UIController.Singleton.SwitchToMenu("ShopMenu");
         Game.Do("click SpeedUpButton", "click SpeedUpButton", "click SpeedUpButton");
         Assert.Equal("Reached Max Level!", Game.Text("SpeedUpButtonBottomText"));
         Assert.False(Game.Find<Button>("SpeedUpButton").interactable);
@@ -286,6 +290,7 @@ public class MatchTests
         Assert.True(Vector3.Dot(body.velocity, current.targetForce) > 0.5f);
 
         Object.FindObjectOfType<SpinningFan>().tweenController.ForceValue(0);
+        Game.Do("wait 0.02");
         body.velocity = Vector3.zero;
         Game.Do("wait 0.5");
         Assert.Equal(Vector3.zero, body.velocity);

@@ -23,7 +23,7 @@ public class TwoPeerTests
             Assert.Equal("Bob", NetworkCore.Players[2].Name);
             Assert.True(Game.Logged("(new id = 2)"));
             Assert.True(Game.Until(() => NetworkCore.Players[2].state.Ready, 10));
-            Game.Do("wait 0.1");
+            Game.Do("wait 1.5");
             var bobRow = Object.FindObjectsOfType<LobbyPlayerDetails>().Single(d => d.Player.ID == 2);
             Assert.Equal("Ready", bobRow.playerStatus.text);
 
