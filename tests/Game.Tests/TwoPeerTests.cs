@@ -16,8 +16,8 @@ public class TwoPeerTests
         using (var bob = new Peer(Speed, "wait 1", "click JoinButton", "wait 2", "screen",
             "click ServerListEntry(Clone)", "click ServerListEntry(Clone)", "type ServerListPlayerNameInput Bob",
             "click JoinSessionButton", "click ServerListEntry(Clone)", "click JoinSessionButton", "wait 2", "screen",
-            "click DetailsStartButton", "wait 1", "screen", "wait 6", "press Y", "hold ThrustAction", "wait 2",
-            "release ThrustAction", "screen", "wait 120"))
+            "click DetailsStartButton", "wait 1", "screen", "wait 6", "press Y", "hold Space", "hold ThrustAction",
+            "wait 2", "release ThrustAction", "wait 4", "release Space", "screen", "wait 120"))
         {
             Assert.True(Game.Until(() => NetworkCore.Players.Count == 2, 30));
             Assert.Equal("Bob", NetworkCore.Players[2].Name);
@@ -27,7 +27,7 @@ public class TwoPeerTests
             var bobRow = Object.FindObjectsOfType<LobbyPlayerDetails>().Single(d => d.Player.ID == 2);
             Assert.Equal("Ready", bobRow.playerStatus.text);
 
-            Game.StartMatch(8);
+            Game.StartMatch(12);
             Assert.True(Game.Until(() => NetworkCore.RoomStatus == NetworkCore.ERoomStatus.InMatch, 2));
             Assert.True(Game.Logged("InLobby -> Starting"));
             var spawns = Object.FindObjectOfType<SpawnPlatform>().spawnLocations;
@@ -40,6 +40,22 @@ public class TwoPeerTests
                 "type ServerListPlayerNameInput Cy", "click JoinSessionButton", "wait 2", "screen"))
             {
                 Assert.True(Game.Until(() => Vector3.Distance(bobSub.position, spawns[2].position) > 1, 20));
+
+                // Bob draws a net and stops; the host's sub crosses it and it is cleared on Bob's side too.
+                var bobNet = NetworkCore.Players[2].state.Net.GetComponent<NetEntity>();
+                int count = 0, steady = 0;
+                Assert.True(Game.Until(() =>
+                {
+                    steady = bobNet.state.PointCount == count ? steady + 1 : 0;
+                    count = bobNet.state.PointCount;
+                    return count >= 6 && steady > 25;
+                }, 10));
+                var line = bobNet.state.Points[(bobNet.state.BaseIndex + count / 2) % bobNet.state.Points.Length];
+                var mine = Game.Sub.transform;
+                mine.position = new Vector3(line.x - 3, mine.position.y, line.y + 1.5f);
+                Game.Do("wait 0.04");
+                mine.position = new Vector3(line.x + 3, mine.position.y, line.y + 1.5f);
+                Assert.True(Game.Until(() => bobNet.state.PointCount <= 2, 2));
                 var board = Object.FindObjectOfType<LeaderboardWidget>();
                 Assert.True(Game.Until(() => ((LeaderboardEntry[])Game.Get(board, "displayedList"))[0].DisplayedPlayer.Name == "Bob", 10));
                 var rows = (LeaderboardEntry[])Game.Get(board, "displayedList");
