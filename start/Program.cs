@@ -109,23 +109,9 @@ namespace Start
                         int frames = (int)Math.Round(float.Parse(arg, CultureInfo.InvariantCulture) / FrameTime);
                         for (int i = 0; i < frames && !EngineLoop.QuitRequested; i++) Frame();
                         break;
-                    case "click": {
-                        var b = Find(arg)?.GetComponent<Button>();
-                        if (b == null) output.WriteLine($"{arg} has no Button");
-                        else if (!b.interactable) output.WriteLine($"{arg} is not interactable");
-                        else b.onClick.Invoke();
-                        break;
-                    }
-                    case "type": {
-                        var f = Find(arg)?.GetComponent<InputField>();
-                        if (f == null) output.WriteLine($"{arg} has no InputField"); else f.text = rest;
-                        break;
-                    }
-                    case "slide": {
-                        var s = Find(arg)?.GetComponent<Slider>();
-                        if (s == null) output.WriteLine($"{arg} has no Slider"); else s.value = float.Parse(rest, CultureInfo.InvariantCulture);
-                        break;
-                    }
+                    case "click": { var b = Get<Button>(arg); if (b != null) b.onClick.Invoke(); break; }
+                    case "type": { var f = Get<InputField>(arg); if (f != null) f.text = rest; break; }
+                    case "slide": { var s = Get<Slider>(arg); if (s != null) s.value = float.Parse(rest, CultureInfo.InvariantCulture); break; }
                     case "hold": SetInput(arg, true); break;
                     case "release": SetInput(arg, false); break;
                     case "press": SetInput(arg, true); Frame(); SetInput(arg, false); Frame(); break;
@@ -137,11 +123,14 @@ namespace Start
             catch (Exception e) { Debug.LogException(e); }
         }
 
-        GameObject Find(string name)
+        /// The interactable widget T on the active object of that name; prints why not when there is none.
+        T Get<T>(string name) where T : Selectable
         {
             var go = GameObject.Find(name);
-            if (go == null) output.WriteLine($"no active object named {name}");
-            return go;
+            var c = go != null ? go.GetComponent<T>() : null;
+            if (c == null) output.WriteLine(go == null ? $"no active object named {name}" : $"{name} has no {typeof(T).Name}");
+            else if (!c.interactable) { output.WriteLine($"{name} is not interactable"); return null; }
+            return c;
         }
 
         static void SetInput(string name, bool held)

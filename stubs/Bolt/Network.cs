@@ -66,9 +66,20 @@ public class BoltConnection
 /// <summary>Drives the network from the frame loop; lives on the object that holds the global behaviours.</summary>
 class BoltRunner : MonoBehaviour
 {
+    void Start() { StartCoroutine(AfterUpdates()); }
     void FixedUpdate() { BoltNetwork.Poll(true); }
     void Update() { BoltNetwork.Poll(false); }
     void OnDestroy() { BoltNetwork.Stopped(this); }
+
+    /// Shutdown ends after every Update of the frame, so no entity script runs with Bolt half gone.
+    System.Collections.IEnumerator AfterUpdates()
+    {
+        while (true)
+        {
+            yield return null;
+            BoltNetwork.FinishShutdown();
+        }
+    }
 }
 
 public static class BoltLauncher
@@ -549,7 +560,11 @@ public static class BoltNetwork
                 server.Send(p.ToArray());
             }
         }
-        if (shuttingDown && Time.time >= shutdownAt) CompleteShutdown();
+    }
+
+    internal static void FinishShutdown()
+    {
+        if (IsRunning && shuttingDown && Time.time >= shutdownAt) CompleteShutdown();
     }
 
     /// <summary>Sends what the owned entities changed: dirty state values and moved transforms.</summary>

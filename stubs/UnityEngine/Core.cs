@@ -61,6 +61,7 @@ namespace UnityEngine
             if (src is null) {
                 var copy = (Object)((Object)original).MemberwiseClone();
                 copy.name = original.name + "(Clone)";
+                copy.doomed = false;
                 return (T)copy;
             }
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
@@ -216,7 +217,6 @@ namespace UnityEngine
             foreach (var c in components) if (c is T t) return t;
             return default;
         }
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         /// Self and descendants, depth first; objects inactive in the hierarchy are skipped unless includeInactive.
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
@@ -237,7 +237,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -345,7 +344,6 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        public void LookAt(Transform target) => LookAt(target.position);
         public void LookAt(Vector3 worldPosition)
         {
             var d = worldPosition - position;

@@ -12,8 +12,7 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32,
-        FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14, FreezeRotation = 112
     }
 
     /// useGravity, angularDrag and angularVelocity are kept as set; only FreezePosition constraints act.
@@ -96,13 +95,10 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider?.transform;
     }
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5;
-
         /// A collider in world space: box (center c, half extents e) or sphere (center c, radius r).
         internal struct Shape
         {
@@ -157,7 +153,7 @@ namespace UnityEngine
         static bool Usable(Collider c) => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers)
+            int layerMask = -5)
         {
             hitInfo = default;
             var d = direction.normalized;

@@ -36,7 +36,7 @@ public class TwoPeerTests
             var bobSub = NetworkCore.Players[2].state.Submarine.transform;
             Assert.Equal(spawns[2].position, bobSub.position);
 
-            using (var cy = new Peer(Speed, "wait 1", "click JoinButton", "wait 2", "click ServerListEntry(Clone)",
+            using (var cy = new Peer(Speed, "wait 1", "click JoinButton", "wait 3", "click ServerListEntry(Clone)",
                 "type ServerListPlayerNameInput Cy", "click JoinSessionButton", "wait 2", "screen"))
             {
                 Assert.True(Game.Until(() => Vector3.Distance(bobSub.position, spawns[2].position) > 1, 20));
@@ -61,7 +61,7 @@ public class TwoPeerTests
                 var rows = (LeaderboardEntry[])Game.Get(board, "displayedList");
                 Assert.Equal(Color.green, ((UnityEngine.UI.Text)Game.Get(rows[1], "nameValue")).color);
 
-                Assert.True(Game.Until(() => cy.Output.Contains("text Status: InMatch"), 20));
+                Assert.True(Game.Until(() => cy.Output.Contains("text Status: InMatch"), 40));
                 Assert.Contains("Connection refused! Clearing selection", cy.Output);
                 Assert.True(Game.Logged("status is not InLobby (is InMatch)"));
             }
@@ -69,6 +69,7 @@ public class TwoPeerTests
             Assert.True(Game.Until(() => EngineLoop.QuitRequested, 80));
             Game.Boot();
             Assert.True(bob.WaitFor("Reloading main menu scene", 30));
+            Assert.False(bob.WaitFor("Application.Quit", 1));
             var seen = bob.Output;
             foreach (var line in new[] { "text SessionName: Reef", "text PlayersCount: 0/4", "text Status: InLobby",
                 "JoinSessionButton is not interactable", "text PlayerName: Ann", "text PlayerStatus: Host",
