@@ -173,108 +173,84 @@ public interface IPowerupPickupEventListener { void OnEvent(PowerupPickupEvent e
 public interface ITreasureSpawnEventListener { void OnEvent(TreasureSpawnEvent evnt); }
 public interface ITreasurePickupEventListener { void OnEvent(TreasurePickupEvent evnt); }
 
-public class PowerupSpawnEvent : Bolt.Event
+/// Fields shared by the powerup and treasure spawn events.
+public abstract class SpawnEvent : Bolt.Event
 {
     public int ID { get; set; }
     public int PrefabIndex { get; set; }
     public Vector3 Position { get; set; }
+
+    protected override void Pack(UdpPacket packet)
+    {
+        packet.WriteInt(ID);
+        packet.WriteInt(PrefabIndex);
+        packet.WriteFloat(Position.x);
+        packet.WriteFloat(Position.y);
+        packet.WriteFloat(Position.z);
+    }
+
+    protected override void Unpack(UdpPacket packet)
+    {
+        ID = packet.ReadInt();
+        PrefabIndex = packet.ReadInt();
+        Position = new Vector3(packet.ReadFloat(), packet.ReadFloat(), packet.ReadFloat());
+    }
+}
+
+/// Fields shared by the powerup and treasure pickup events.
+public abstract class PickupEvent : Bolt.Event
+{
+    public int ID { get; set; }
+    public NetworkId PickedUpBy { get; set; }
+
+    protected override void Pack(UdpPacket packet)
+    {
+        packet.WriteInt(ID);
+        packet.WriteULong(PickedUpBy.PackedValue);
+    }
+
+    protected override void Unpack(UdpPacket packet)
+    {
+        ID = packet.ReadInt();
+        PickedUpBy = new NetworkId(packet.ReadULong());
+    }
+}
+
+public class PowerupSpawnEvent : SpawnEvent
+{
     public int SpawnPointIdx { get; set; }
     public static PowerupSpawnEvent Create() { return new PowerupSpawnEvent(); }
     protected override void Dispatch(object listener) { (listener as IPowerupSpawnEventListener)?.OnEvent(this); }
 
     protected override void Pack(UdpPacket packet)
     {
-        packet.WriteInt(ID);
-        packet.WriteInt(PrefabIndex);
-        SpawnEvents.WritePosition(packet, Position);
+        base.Pack(packet);
         packet.WriteInt(SpawnPointIdx);
     }
 
     protected override void Unpack(UdpPacket packet)
     {
-        ID = packet.ReadInt();
-        PrefabIndex = packet.ReadInt();
-        Position = SpawnEvents.ReadPosition(packet);
+        base.Unpack(packet);
         SpawnPointIdx = packet.ReadInt();
     }
 }
 
-public class PowerupPickupEvent : Bolt.Event
+public class PowerupPickupEvent : PickupEvent
 {
-    public int ID { get; set; }
-    public NetworkId PickedUpBy { get; set; }
     public static PowerupPickupEvent Create() { return new PowerupPickupEvent(); }
     protected override void Dispatch(object listener) { (listener as IPowerupPickupEventListener)?.OnEvent(this); }
-
-    protected override void Pack(UdpPacket packet)
-    {
-        packet.WriteInt(ID);
-        packet.WriteULong(PickedUpBy.PackedValue);
-    }
-
-    protected override void Unpack(UdpPacket packet)
-    {
-        ID = packet.ReadInt();
-        PickedUpBy = new NetworkId(packet.ReadULong());
-    }
 }
 
-public class TreasureSpawnEvent : Bolt.Event
+public class TreasureSpawnEvent : SpawnEvent
 {
-    public int ID { get; set; }
-    public int PrefabIndex { get; set; }
-    public Vector3 Position { get; set; }
     public static TreasureSpawnEvent Create() { return new TreasureSpawnEvent(); }
     protected override void Dispatch(object listener) { (listener as ITreasureSpawnEventListener)?.OnEvent(this); }
-
-    protected override void Pack(UdpPacket packet)
-    {
-        packet.WriteInt(ID);
-        packet.WriteInt(PrefabIndex);
-        SpawnEvents.WritePosition(packet, Position);
-    }
-
-    protected override void Unpack(UdpPacket packet)
-    {
-        ID = packet.ReadInt();
-        PrefabIndex = packet.ReadInt();
-        Position = SpawnEvents.ReadPosition(packet);
-    }
 }
 
-public class TreasurePickupEvent : Bolt.Event
+public class TreasurePickupEvent : PickupEvent
 {
-    public int ID { get; set; }
-    public NetworkId PickedUpBy { get; set; }
     public static TreasurePickupEvent Create() { return new TreasurePickupEvent(); }
     protected override void Dispatch(object listener) { (listener as ITreasurePickupEventListener)?.OnEvent(this); }
-
-    protected override void Pack(UdpPacket packet)
-    {
-        packet.WriteInt(ID);
-        packet.WriteULong(PickedUpBy.PackedValue);
-    }
-
-    protected override void Unpack(UdpPacket packet)
-    {
-        ID = packet.ReadInt();
-        PickedUpBy = new NetworkId(packet.ReadULong());
-    }
-}
-
-static class SpawnEvents
-{
-    public static void WritePosition(UdpPacket packet, Vector3 position)
-    {
-        packet.WriteFloat(position.x);
-        packet.WriteFloat(position.y);
-        packet.WriteFloat(position.z);
-    }
-
-    public static Vector3 ReadPosition(UdpPacket packet)
-    {
-        return new Vector3(packet.ReadFloat(), packet.ReadFloat(), packet.ReadFloat());
-    }
 }
 
 //
