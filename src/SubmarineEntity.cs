@@ -120,7 +120,7 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
         // Make sure we aren't stunned on spawn
         state.IsStunned = false;
         //everyone gets one of these, take the prefab sub and set color
-        Renderer rend = subBody.GetComponent<Renderer>();
+        Renderer rend = bodyRenderer = subBody.GetComponent<Renderer>();
         if (rend)
         {
             rend.material.color = token.color;

@@ -88,6 +88,11 @@ public class MatchTests
         Assert.True(Game.Until(() => Game.Controller.RoundState == State.RoundCountdown, 12));
         Game.Do("wait 0.04");
         Assert.Equal(spawn, sub.transform.position);
+
+        // Bumping another sub flashes the body.
+        BoltNetwork.Instantiate(BoltPrefabs.Submarine, new SubmarineSetupToken { id = 9, color = Color.blue }, spawn + new Vector3(2, 0, 0), Quaternion.identity);
+        Game.Do("wait 0.1");
+        Assert.Equal(Color.red, sub.subBody.GetComponent<Renderer>().material.color);
     }
 
     static void DrawTo(Transform sub, Vector3 to, float step)
@@ -145,7 +150,15 @@ public class MatchTests
         fish.Move(Vector3.zero);
         Assert.True(fish.transform.forward.x < 0.99f);
 
-        Assert.True(Game.Until(() => FishSpawner.SharedInstance.schools.Count == 4, 17));
+        // A school left with fewer than three fish dissolves.
+        var school = FishSpawner.SharedInstance.schools.Values.First();
+        var members = NetworkCore.fishList.Values.Select(e => e.GetComponent<Fish>()).Where(f => f.school == school).ToList();
+        foreach (var member in members.Take(members.Count - 2)) school.RemoveFish(member);
+        Assert.DoesNotContain(school, FishSpawner.SharedInstance.schools.Values);
+        Game.Do("wait 0.04");
+        Assert.All(members, member => Assert.False(member));
+
+        Assert.True(Game.Until(() => FishSpawner.SharedInstance.schools.Count == 3, 17));
         Assert.True(Game.Until(() => !Game.Controller.IsRoundActive, 20));
         Game.Do("wait 0.04");
         Assert.Empty(NetworkCore.fishList);
