@@ -22,7 +22,6 @@ public class BoltConnection
 
     public IProtocolToken AcceptToken { get; internal set; }
     public IProtocolToken ConnectToken { get; internal set; }
-    public UdpEndPoint RemoteEndPoint { get { return EndPoint; } }
 
     internal BoltConnection(Socket socket, UdpEndPoint endPoint) { Socket = socket; EndPoint = endPoint; socket.NoDelay = true; }
 

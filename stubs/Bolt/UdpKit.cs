@@ -31,7 +31,6 @@ namespace UdpKit
         public void WriteString(string v) { writer.Write(v ?? ""); }
         public string ReadString() { return reader.ReadString(); }
 
-        public bool AtEnd { get { return stream.Position >= stream.Length; } }
         public byte[] ToArray() { writer.Flush(); return stream.ToArray(); }
     }
 

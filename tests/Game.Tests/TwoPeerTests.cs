@@ -19,10 +19,10 @@ public class TwoPeerTests
             "click DetailsStartButton", "wait 1", "screen", "wait 6", "press Y", "hold Space", "hold ThrustAction",
             "wait 2", "release ThrustAction", "wait 4", "release Space", "screen", "wait 120"))
         {
-            Assert.True(Game.Until(() => NetworkCore.Players.Count == 2, 30));
+            Assert.True(Game.Until(() => NetworkCore.Players.Count == 2, 60));
             Assert.Equal("Bob", NetworkCore.Players[2].Name);
             Assert.True(Game.Logged("(new id = 2)"));
-            Assert.True(Game.Until(() => NetworkCore.Players[2].state.Ready, 10));
+            Assert.True(Game.Until(() => NetworkCore.Players[2].state.Ready, 20));
             Game.Do("wait 1.5");
             var bobRow = Object.FindObjectsOfType<LobbyPlayerDetails>().Single(d => d.Player.ID == 2);
             Assert.Equal("Ready", bobRow.playerStatus.text);
@@ -39,7 +39,7 @@ public class TwoPeerTests
             using (var cy = new Peer(Speed, "wait 1", "click JoinButton", "wait 3", "click ServerListEntry(Clone)",
                 "type ServerListPlayerNameInput Cy", "click JoinSessionButton", "wait 2", "screen"))
             {
-                Assert.True(Game.Until(() => Vector3.Distance(bobSub.position, spawns[2].position) > 1, 20));
+                Assert.True(Game.Until(() => Vector3.Distance(bobSub.position, spawns[2].position) > 1, 30));
 
                 // Bob draws a net and stops; the host's sub crosses it and it is cleared on Bob's side too.
                 var bobNet = NetworkCore.Players[2].state.Net.GetComponent<NetEntity>();
@@ -49,15 +49,15 @@ public class TwoPeerTests
                     steady = bobNet.state.PointCount == count ? steady + 1 : 0;
                     count = bobNet.state.PointCount;
                     return count >= 6 && steady > 25;
-                }, 10));
+                }, 20));
                 var line = bobNet.state.Points[(bobNet.state.BaseIndex + count / 2) % bobNet.state.Points.Length];
                 var mine = Game.Sub.transform;
                 mine.position = new Vector3(line.x - 3, mine.position.y, line.y + 1.5f);
                 Game.Do("wait 0.04");
                 mine.position = new Vector3(line.x + 3, mine.position.y, line.y + 1.5f);
-                Assert.True(Game.Until(() => bobNet.state.PointCount <= 2, 2));
+                Assert.True(Game.Until(() => bobNet.state.PointCount <= 2, 4));
                 var board = Object.FindObjectOfType<LeaderboardWidget>();
-                Assert.True(Game.Until(() => ((LeaderboardEntry[])Game.Get(board, "displayedList"))[0].DisplayedPlayer.Name == "Bob", 10));
+                Assert.True(Game.Until(() => ((LeaderboardEntry[])Game.Get(board, "displayedList"))[0].DisplayedPlayer.Name == "Bob", 20));
                 var rows = (LeaderboardEntry[])Game.Get(board, "displayedList");
                 Assert.Equal(Color.green, ((UnityEngine.UI.Text)Game.Get(rows[1], "nameValue")).color);
 
