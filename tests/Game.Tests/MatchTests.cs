@@ -238,6 +238,8 @@ public class MatchTests
         Game.Set(manager, "nextSpawnTime", 0f);
         Treasure[] spawned = null;
         Assert.True(Game.Until(() => (spawned = Object.FindObjectsOfType<Treasure>().Where(t => t.State == Treasure.TreasureState.Active).ToArray()).Length >= 2, 2));
+        var volumes = Object.FindObjectsOfType<TreasureSpawnVolume>().Select(v => v.GetComponent<Collider>());
+        Assert.All(spawned, t => Assert.Contains(volumes, v => v.ClosestPoint(t.transform.position) == t.transform.position));
         var treasure = spawned[0];
         Game.Sub.transform.position = treasure.transform.position;
         Game.Do("wait 0.1");
