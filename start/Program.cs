@@ -35,7 +35,6 @@ namespace Start
                 if (EngineLoop.QuitRequested) { Console.Out.WriteLine("Application.Quit called, exiting"); break; }
             }
             Console.Out.Flush();
-            Environment.Exit(0); // network threads of the Bolt stand-in must not keep the process alive
             return 0;
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's engine API: Time, Input, Debug, Application, attributes and enums, and the plain assets and
-// components that only hold values (renderers, materials, meshes, audio, particles, projector, camera, NavMeshAgent).
+// components that only hold values (renderers, materials, meshes, audio, particles, projector, NavMeshAgent).
 using System;
 using System.Collections.Generic;
 
@@ -100,11 +100,6 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
 
-    public class Shader : Object
-    {
-        public static Shader Find(string name) => new Shader { name = name };
-    }
-
     public class Texture : Object
     {
         public int width { get; protected set; }
@@ -121,7 +116,6 @@ namespace UnityEngine
         readonly Dictionary<string, Vector3> vectors = new Dictionary<string, Vector3>();
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         public Material() { }
-        public Material(Shader shader) { }
         public Material(Material source)
         {
             name = source.name; color = source.color;
@@ -184,8 +178,6 @@ namespace UnityEngine
         public Material material { get => m_Material; set => m_Material = value; }
     }
 
-    public class Camera : Behaviour { }
-
     public class ParticleSystem : Component
     {
         [SerializeField] bool m_EmissionEnabled = true;
@@ -206,9 +198,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         [SerializeField] AudioClip m_Clip;
-        [SerializeField] bool m_PlayOnAwake = true;
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
-        public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public int playCount { get; private set; }
         public void Play() => playCount++;
     }

@@ -12,15 +12,15 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14, FreezeRotation = 112
+        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8
     }
 
-    /// useGravity, angularDrag and angularVelocity are kept as set; only FreezePosition constraints act.
+    /// angularVelocity is kept as set; FreezePosition constraints stop motion along their axes.
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
-        public float mass = 1, drag, angularDrag = 0.05f;
-        public bool useGravity = true, isKinematic;
+        public float mass = 1, drag;
+        public bool isKinematic;
         public RigidbodyConstraints constraints;
 
         /// Changes velocity at once; kinematic bodies ignore forces.
