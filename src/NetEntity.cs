@@ -321,7 +321,7 @@ public class NetEntity : Bolt.EntityEventListener<INetState>
     {
 
         // Bail out if the intersectIndex is outside the bounds of the array
-        if (intersectIndex >= state.Points.Length || intersectIndex >= state.PointCount)
+        if (intersectIndex >= state.Points.Length)
         {
             return;
         }
@@ -355,13 +355,11 @@ public class NetEntity : Bolt.EntityEventListener<INetState>
                 intersectCounter++;
             }
 
-            // next go along the drawn line and ray cast against them, stop before
+            // next go along the drawn line and ray cast against them, stop after the newest point
             // we can't just check between points forever, eventually it will wrap around backwards
-            for (int wrapIndex = plStart; wrapIndex != plEndPrev; wrapIndex = (wrapIndex + 1) % state.Points.Length)
+            for (int wrapIndex = plStart; wrapIndex != plEnd; wrapIndex = (wrapIndex + 1) % state.Points.Length)
             {
-                // Wraps using PointCount rather than ring capacity, so these two differ once the
-                // buffer is full.
-                int a = wrapIndex - 1 < 0 ? state.PointCount - 1 : wrapIndex - 1;
+                int a = wrapIndex - 1 < 0 ? state.Points.Length - 1 : wrapIndex - 1;
                 int b = wrapIndex;
 
                 Vector2 load2 = state.Points[a];

@@ -106,6 +106,7 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
           if (_SecondsSinceStunned > 6.0f)
           {
             _CurrentState = SharkState.wandering;
+            _Target = null;
           }
 
           break;

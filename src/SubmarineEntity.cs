@@ -7,7 +7,7 @@ using System;
 public class SubmarineEntity : EntityEventListener<ISubmarineState>
 {
     /// <summary>
-    /// Flash timer set by the flash event; nothing else shown here reads it.
+    /// Flash timer set by the flash event; when Update counts it down the sub shows state.Color again.
     /// </summary>
     float remaining = -1;
 
@@ -57,6 +57,7 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
     //variables to respawn players after they die
     private Vector3 respawnLocation;
     private Quaternion respawnRotation;
+    private float respawnAngle;
 
 
     private Dictionary<UpgradeType, int> upgradeLevels = new Dictionary<UpgradeType, int>();
@@ -104,6 +105,7 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
         {
             respawnLocation = transform.position;
             respawnRotation = transform.rotation;
+            respawnAngle = angle;
             // The camera starts 10 above the sub; CameraScript then eases it to its own height.
             Vector3 ourNewPosition = new Vector3(transform.position.x, transform.position.y + 10, transform.position.z);//start with the spawn position of the sub
             GameObject newCamera = GameObject.Instantiate(cameraPrefab, ourNewPosition, Quaternion.identity);
@@ -119,6 +121,7 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
 
         // Make sure we aren't stunned on spawn
         state.IsStunned = false;
+        state.Color = token.color;
         //everyone gets one of these, take the prefab sub and set color
         Renderer rend = bodyRenderer = subBody.GetComponent<Renderer>();
         if (rend)
@@ -298,6 +301,11 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
             }
         }
 
+        if (remaining > 0 && (remaining -= Time.deltaTime) <= 0)
+        {
+            ColorChanged();
+        }
+
         if (speedPowerupTimeRemaining > 0)
         {
             speedPowerupTimeRemaining -= Time.deltaTime;
@@ -350,6 +358,7 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
         {
             transform.position = respawnLocation;
             transform.rotation = respawnRotation;
+            angle = respawnAngle;
             hasSpeedPowerup = false;
             hasTorpedoPowerup = false;
             // Clears both linear and angular velocity so the sub doesn't drift after teleporting.

@@ -65,6 +65,10 @@ public class MatchTests
         Game.Match(6);
         var sub = Game.Sub;
         var spawn = sub.transform.position;
+        Game.Do("wait 0.04");
+        var heading = sub.transform.forward;
+        var paint = sub.subBody.GetComponent<Renderer>().material;
+        var color = paint.color;
         Game.Do("hold ThrustAction", "wait 1");
         Assert.True(sub.state.IsAccelerating && sub.bubbles.emission.enabled);
         Game.Do("release ThrustAction", "wait 0.04");
@@ -84,23 +88,32 @@ public class MatchTests
         sub.ActivatePowerup(0);
         Game.Do("wait 1", "release ThrustAction");
         Assert.True(body.velocity.magnitude > plain * 1.5f);
+        Game.Do("hold TurnRightAction", "wait 1", "release TurnRightAction");
 
         Assert.True(Game.Until(() => Game.Controller.RoundState == State.RoundCountdown, 12));
         Game.Do("wait 0.04");
         Assert.Equal(spawn, sub.transform.position);
+        Assert.True(Game.Until(() => Game.Controller.IsRoundActive, 4));
+        Game.Do("wait 0.04");
+        Assert.True(Vector3.Distance(heading, sub.transform.forward) < 0.01f);
 
-        // Bumping another sub flashes the body.
+        // Bumping another sub flashes the body red for 0.2 s.
         BoltNetwork.Instantiate(BoltPrefabs.Submarine, new SubmarineSetupToken { id = 9, color = Color.blue }, spawn + new Vector3(2, 0, 0), Quaternion.identity);
         Game.Do("wait 0.1");
-        Assert.Equal(Color.red, sub.subBody.GetComponent<Renderer>().material.color);
+        Assert.Equal(Color.red, paint.color);
+        Game.Do("wait 0.2");
+        Assert.Equal(color, paint.color);
     }
 
+    /// Moves the sub in steps so that its propeller, where the net is drawn, reaches the point.
     static void DrawTo(Transform sub, Vector3 to, float step)
     {
-        while (Vector3.Distance(sub.position, to) > 0.01f)
+        var propeller = sub.GetComponent<SubmarineEntity>().subPropeller.transform;
+        to.y = propeller.position.y;
+        while (Vector3.Distance(propeller.position, to) > 0.01f)
         {
-            var left = to - sub.position;
-            sub.position = left.magnitude <= step ? to : sub.position + left.normalized * step;
+            var left = to - propeller.position;
+            sub.position += left.magnitude <= step ? left : left.normalized * step;
             Game.Do("wait 0.02");
         }
     }
@@ -118,18 +131,37 @@ public class MatchTests
         Game.Do("release Space", "wait 0.04");
         Assert.Equal(0, net.state.PointCount);
 
-        Assert.True(Game.Until(() => NetworkCore.fishList.Count > 0, 2));
+        Assert.True(Game.Until(() => NetworkCore.fishList.Count > 1, 2));
         var target = NetworkCore.fishList.Values.First();
+        var outside = NetworkCore.fishList.Values.Last();
         var c = target.transform.position;
-        sub.position = new Vector3(c.x - 7, sub.position.y, c.z - 6);
+        DrawTo(sub, c + new Vector3(-7, 0, -6), 100);
         Game.Do("hold Space", "wait 0.04");
-        // Around the fish and back across the first side.
-        foreach (var corner in new[] { new Vector3(6, 0, -6), new Vector3(6, 0, 6), new Vector3(-6, 0, 6), new Vector3(-6, 0, -8) })
-            DrawTo(sub, new Vector3(c.x + corner.x, sub.position.y, c.z + corner.z), 2f);
-        Game.Do("wait 0.1", "release Space", "wait 0.04");
+        // Around the fish and back down the west side; the newest edge runs from z + 2 to z - 4.
+        foreach (var corner in new[] { new Vector3(6, 0, -6), new Vector3(6, 0, 6), new Vector3(-6, 0, 6), new Vector3(-6, 0, -4) })
+            DrawTo(sub, c + corner, 2f);
+        target.transform.position = c;
+        outside.transform.position = c + new Vector3(-7, 0, -3);
+        DrawTo(sub, c + new Vector3(-6, 0, -8), 2f);
+        Game.Do("release Space", "wait 0.04");
         Assert.True(Game.Me.state.Score >= 1);
         Assert.False(target);
+        Assert.True(outside);
         Assert.Equal(0, net.state.PointCount);
+
+        // With Net Length the ring holds 28 of its 32 slots; this loop starts at slot 30 and wraps past slot 0.
+        Game.Me.state.Treasure = 3;
+        Assert.True(Game.Sub.TryBuyUpgrade(UpgradeType.NetLength));
+        var p = new Vector3(-10, 0, -35);
+        DrawTo(sub, p + new Vector3(43.5f, 0, 0), 100);
+        Game.Do("hold Space", "wait 0.04");
+        DrawTo(sub, p, 1.5f);
+        foreach (var corner in new[] { new Vector3(0, 0, 9), new Vector3(-9, 0, 9), new Vector3(-9, 0, 0.75f) })
+            DrawTo(sub, p + corner, 1.5f);
+        outside.transform.position = p + new Vector3(-4.5f, 0, 2);
+        DrawTo(sub, p + new Vector3(1, 0, 0.75f), 1.5f);
+        Game.Do("release Space", "wait 0.04");
+        Assert.False(outside);
     }
 
     [Fact]
@@ -185,9 +217,15 @@ public class MatchTests
         Assert.Equal(SharkState.wandering, shark.GetSharkState());
         Assert.True((bool)Game.Get(shark, "_StrikeOnCooldown"));
 
+        // Stunned while wandering to a target, it wanders again after six seconds.
+        Game.Do("wait 0.1");
         var torpedo = BoltNetwork.Instantiate(BoltPrefabs.Torpedo, new TorpedoSetupToken { playerId = 1 },
             shark.transform.position + new Vector3(0, 0, 8), Quaternion.identity);
         Assert.True(Game.Until(() => shark.GetSharkState() == SharkState.stunned, 2));
+        Assert.True(Game.Until(() => shark.GetSharkState() == SharkState.wandering, 6.1f));
+        var stunnedAt = shark.transform.position;
+        Game.Do("wait 1");
+        Assert.NotEqual(stunnedAt, shark.transform.position);
     }
 
     [Fact]
