@@ -63,6 +63,8 @@ public class CompositeBehavior : SchoolingBehavior
         {
             separationMove /= neighborsTooClose;
         }
+        else
+            return Vector3.zero;
         
         separationMove *= inFish.school.MaxSpeed;
         // The averaged push is scaled to MaxSpeed and capped there before steering toward it.
@@ -83,10 +85,10 @@ public class CompositeBehavior : SchoolingBehavior
         }
 
         centerOfNeighborhood /= inNeighbors.Count;
-        centerOfNeighborhood.y = 0.0f; //no going up and down
 
         //get direction towards that center point
         Vector3 directionToCenter = centerOfNeighborhood - inFish.transform.position;
+        directionToCenter.y = 0.0f; //no going up and down
         directionToCenter.Normalize();
         directionToCenter *= inFish.school.MaxSpeed;
 

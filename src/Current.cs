@@ -45,7 +45,7 @@ public class Current : MonoBehaviour
     {
         // VelocityChange ignores mass; a force of 10 with fixedDeltaTime 0.02 adds 0.2 speed per
         // step.
-        Vector3 thisFrameForce = actualForce * Time.fixedDeltaTime;
+        Vector3 thisFrameForce = (transform.parent ? transform.parent.TransformDirection(actualForce) : actualForce) * Time.fixedDeltaTime;
         foreach(Rigidbody rb in overlaps)
         {
             rb.AddForce(thisFrameForce, ForceMode.VelocityChange);
@@ -57,14 +57,14 @@ public class Current : MonoBehaviour
         if (!onlySubs || other.GetComponent<SubmarineEntity>() != null)
         {
             Debug.Log("OnTriggerEnter for current " + name + ": other is " + other.name);
-            Rigidbody otherRb = other.GetComponent<Rigidbody>();
+            Rigidbody otherRb = other.attachedRigidbody;
             overlaps.Add(otherRb);
         }
     }
 
     void OnTriggerExit(Collider other)
     {
-        Rigidbody otherRb = other.GetComponent<Rigidbody>();
+        Rigidbody otherRb = other.attachedRigidbody;
         if (overlaps.Remove(otherRb))
         {
             Debug.Log("OnTriggerExit for current " + name + ": other is " + other.name);

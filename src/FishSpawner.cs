@@ -90,7 +90,7 @@ public class FishSpawner : MonoBehaviour
             School school = schools[keys.Current];
             school.Clear();
             schools.Remove(school.ID);
-            GameObject.Destroy(school);
+            GameObject.Destroy(school.gameObject);
         }
 
         countdown = UnityEngine.Random.Range(spawnIntervalMin, spawnIntervalMax);
@@ -121,7 +121,7 @@ public class FishSpawner : MonoBehaviour
                 countdown = UnityEngine.Random.Range(spawnIntervalMin, spawnIntervalMax);
             }
 
-            if (matchController.IsRoundActive)
+            if (matchController && matchController.IsRoundActive)
             {
                 countdown -= Time.deltaTime;
                 if (countdown < 0f)

@@ -20,10 +20,9 @@ public class GameHUD : MonoBehaviour {
 
     private void Start() {
         matchCtrl = ShowdownMatchController.Singleton;
+        // If matchCtrl is null, Update subscribes once the controller exists.
         if (matchCtrl == null) Debug.LogError("No match controller present for the GameHUD!");
-        // If matchCtrl is null, this line throws right after the log, so the subscription is never
-        // made here.
-        matchCtrl.OnStateChanged += MatchStateChanged;
+        else matchCtrl.OnStateChanged += MatchStateChanged;
         playerEntity = NetworkCore.OwnedPlayerEntity;
         if (playerEntity == null) Debug.LogError("No player entity present for the GameHUD!");
     }
@@ -33,6 +32,7 @@ public class GameHUD : MonoBehaviour {
         // subscription is made only once, when the field is first filled.
         if(matchCtrl == null) {
             matchCtrl = ShowdownMatchController.Singleton;
+            if (matchCtrl == null) return;
             matchCtrl.OnStateChanged += MatchStateChanged;
         }
         if (playerEntity == null) {

@@ -87,7 +87,8 @@ public class PowerupManager : Bolt.GlobalEventListener
 
     private void AttemptSpawnPowerup()
     {
-        // 0-255
+        // 0-255; an ID still held by an unpicked powerup is skipped after the counter wraps
+        while (spawnedPowerups.ContainsKey(nextPowerupId)) nextPowerupId++;
         byte thisPowerupId = nextPowerupId++;
 
         // [0,count)
@@ -172,6 +173,7 @@ public class PowerupManager : Bolt.GlobalEventListener
         {
             Debug.LogError(string.Format("No SubmarineEntity found on BoltEntity with NetworkId {0} from PowerupPickupEvent!", evnt.PickedUpBy));
             Destroy(powerup.gameObject);
+            return;
         }
 
         powerup.HandlePickup(sub);

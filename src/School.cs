@@ -268,14 +268,13 @@ public class School : MonoBehaviour
                     tooCloseToNetPoints++;
                 }
             }
-            // The count accumulates across all nets and the clamp runs once per net, so results
-            // depend on the order the nets are visited.
-            if (tooCloseToNetPoints > 1)
-            {
-                avoidance /= tooCloseToNetPoints;
-            }
-            avoidance = Vector3.ClampMagnitude(avoidance, MaxSpeed);
         }
+        // Averaged over the close points of all nets, then clamped once.
+        if (tooCloseToNetPoints > 1)
+        {
+            avoidance /= tooCloseToNetPoints;
+        }
+        avoidance = Vector3.ClampMagnitude(avoidance, MaxSpeed);
         return avoidance;
     }
 }

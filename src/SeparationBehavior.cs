@@ -29,6 +29,8 @@ public class SeparationBehavior : SchoolingBehavior
         {
             separationMove /= neighborsTooClose;
         }
+        else
+            return Vector3.zero;
 
         // Steer from the current velocity toward the mean offset, capped at MaxAccel.
         return Vector3.ClampMagnitude(separationMove - inFish.Velocity, inFish.school.MaxAccel);

@@ -34,6 +34,7 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
     private Vector3 _StrikingDirection;
     private float _NormalSpeed;
     private float _NormalAcceleration;
+    private float _NormalAngularSpeed;
     private List<Transform> _RecentTargets = new List<Transform>();
     private float _SecondsSinceStrikeStart;
     private float _SecondsSinceStunned;
@@ -48,10 +49,11 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
     // Start is called before the first frame update
     void Start()
     {
-        // Normal speed and acceleration are saved so EndStrike can restore them after a strike.
+        // Normal speed, acceleration and turning rate are saved so EndStrike can restore them after a strike.
         _ProximitySphere.RegisterOnTriggerEnter(ConsiderStrikeTarget);
         _NormalSpeed = Agent.speed;
         _NormalAcceleration = Agent.acceleration; 
+        _NormalAngularSpeed = Agent.angularSpeed;
         _CurrentState = SharkState.wandering;
     }
   
@@ -174,6 +176,7 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
     private void SetTarget(Transform inTarget, bool inIsPlayer = false)
     {
       _Target = inTarget;
+      _TargetIsPlayer = inIsPlayer;
       Vector3 position = _Target.position;
       // The destination is flattened to height 0 before it goes to the agent.
       Vector3 targetAtSameHeight = new Vector3(position.x, 0.0f, position.z);
@@ -185,7 +188,7 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
     private void ConsiderStrikeTarget(Collider inCollider)
     {
       SubmarineEntity sub = inCollider.GetComponent<SubmarineEntity>();
-      if (sub == null || _CurrentState == SharkState.striking || _StrikeOnCooldown )
+      if (sub == null || _CurrentState == SharkState.striking || _CurrentState == SharkState.stunned || _StrikeOnCooldown )
       {
         //can't attack it, it's not a sub :(
         return;
@@ -232,7 +235,7 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
 
       //more dot product = more attack odds
       Vector3 sharkUpVector = transform.TransformDirection(Vector3.up);
-      Vector3 vecBetweenSharkAndTarget = transform.position - _Target.position;
+      Vector3 vecBetweenSharkAndTarget = transform.position - inPlayerSub.transform.position;
       float z = Vector3.Dot(sharkUpVector.normalized, vecBetweenSharkAndTarget.normalized);
 
       // Here z is in [-1, 0), so 1.5 + z scales the odds by 0.5 to 1.5; z = -0.2 gives 1.3.
@@ -268,7 +271,7 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
     }
     
     /// <summary>
-    /// Restores normal speed and acceleration, drops the target and starts the cooldown.
+    /// Restores normal speed, acceleration and turning rate, drops the target and starts the cooldown.
     /// </summary>
     private void EndStrike()
     {
@@ -276,6 +279,7 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
       _Target = null;
       Agent.speed = _NormalSpeed;
       Agent.acceleration = _NormalAcceleration;
+      Agent.angularSpeed = _NormalAngularSpeed;
       _SecondsSinceStrikeStart = 0.0f;
       _StrikeOnCooldown = true;
       _SecondsSinceCooldownStart = 0.0f;

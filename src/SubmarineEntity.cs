@@ -78,6 +78,12 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
         ShowdownMatchController.RegisterSingletonReadyHACK(ctrl => ctrl.OnRoundCountdown += this.Respawn);
     }
 
+    void OnDestroy()
+    {
+        // A sub destroyed mid-match, such as when its player leaves, no longer respawns.
+        if (ShowdownMatchController.Singleton) ShowdownMatchController.Singleton.OnRoundCountdown -= this.Respawn;
+    }
+
     public void playTreasureSound()
     {
         treasureSound.Play();

@@ -73,6 +73,10 @@ public class TorpedoEntity : Bolt.EntityEventListener<ITorpedoState>
             float x = Mathf.Lerp(0.01f, 1f, (Time.time - awakeTime)/spawnTime);
             transform.localScale = new Vector3(x, x, x);
         }
+        else
+        {
+            transform.localScale = Vector3.one;
+        }
     }
 
     private void OnCollisionEnter(Collision collider)
@@ -95,6 +99,7 @@ public class TorpedoEntity : Bolt.EntityEventListener<ITorpedoState>
             Shark sharkThatIsHit = collider.gameObject.GetComponent<Shark>();
 
             sharkThatIsHit.ApplyStun();
+            BoltNetwork.Destroy(this.gameObject);
         }
 
         // Destroy anyway

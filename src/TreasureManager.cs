@@ -134,17 +134,22 @@ public class TreasureManager : GlobalEventListener {
 
     public override void OnEvent(TreasurePickupEvent evnt) {
         var thisId = (byte)evnt.ID;
-        // The indexer throws if the ID is unknown, such as for a pickup of treasure already
-        // cleaned up at round start.
-        var thisTreasure = spawnedTreasures[thisId];
+        // An unknown ID, such as a second pickup of the same treasure or a pickup of treasure already
+        // cleaned up at round start, is ignored.
+        Treasure thisTreasure;
+        if (!spawnedTreasures.TryGetValue(thisId, out thisTreasure)) {
+            Debug.LogError(string.Format("Ignoring TreasurePickupEvent for unknown treasure ID {0}!", thisId));
+            return;
+        }
 
         // Removed before handling so the same ID cannot be picked up twice.
         spawnedTreasures.Remove(thisId);
         var pickedUpBy = BoltNetwork.FindEntity(evnt.PickedUpBy);
-        var subEntity = pickedUpBy.GetComponent<SubmarineEntity>();
+        var subEntity = pickedUpBy != null ? pickedUpBy.GetComponent<SubmarineEntity>() : null;
         if (subEntity == null) {
             Debug.LogError(string.Format("No SubmarineEntity found on BoltEntity with NetworkId {0} from TreasurePickupEvent!", evnt.PickedUpBy));
             Destroy(thisTreasure.gameObject);
+            return;
         }
 
         thisTreasure.HandlePickup(subEntity);

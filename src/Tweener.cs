@@ -100,6 +100,7 @@ public class Tweener {
                     StartIncrementing(true);
                 break;
             default: // TweenRepeat.NoRepeat
+                state = TweenState.Stopped;
                 break;
         }
 

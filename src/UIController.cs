@@ -42,11 +42,12 @@ public class UIController : MonoBehaviour
             Debug.LogError("No menus detected by the UIController!");
         }
         else if (this.CurrentMenu == null) {
-            // these is no conceivable way to enter this block, but just handle it anyway for fun I suppose
+            // Every child menu started inactive; one is picked and shown.
             var enumerator = menus.GetEnumerator();
             // Dictionary order is unspecified, so the picked menu is arbitrary.
             enumerator.MoveNext();
             this.CurrentMenu = enumerator.Current.Value;
+            this.CurrentMenu.SetActive(true);
             Debug.LogError($"No active menu by default! Picked \"{this.CurrentMenu.name}\" at random");
         }
 

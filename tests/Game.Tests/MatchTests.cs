@@ -195,6 +195,7 @@ public class MatchTests
         Game.Do("wait 0.04");
         Assert.Empty(NetworkCore.fishList);
         Assert.Empty(FishSpawner.SharedInstance.schools);
+        Assert.Null(GameObject.Find("School(Clone)"));
     }
 
     [Fact]
@@ -207,25 +208,38 @@ public class MatchTests
         Assert.Equal(SharkState.wandering, shark.GetSharkState());
         Assert.NotEqual(start, shark.transform.position);
 
+        // A torpedo (with no fish in its way) stuns it while it wanders to a target and is spent; a sub entering
+        // meanwhile is not struck.
+        FishSpawner.SharedInstance.ClearAllFish();
+        var turning = shark.Agent.angularSpeed;
+        var torpedo = BoltNetwork.Instantiate(BoltPrefabs.Torpedo, new TorpedoSetupToken { playerId = 1 },
+            shark.transform.position + new Vector3(0, 0, 8), Quaternion.identity);
+        Assert.True(Game.Until(() => shark.GetSharkState() == SharkState.stunned, 2));
+        Assert.False(torpedo);
         // A score of 20 makes the strike certain; the sub enters the proximity sphere at its edge.
         Game.Me.state.Score = 20;
         var sub = Game.Sub;
-        var s = shark.transform.position;
-        sub.transform.position = new Vector3(s.x + 9.3f, sub.transform.position.y, s.z);
+        void Enter() { var s = shark.transform.position; sub.transform.position = new Vector3(s.x + 9.3f, sub.transform.position.y, s.z); }
+        Enter();
+        Game.Do("wait 0.1");
+        Assert.Equal(SharkState.stunned, shark.GetSharkState());
+        sub.transform.position += new Vector3(20, 0, 0);
+
+        // After six seconds it wanders again, before it picks a target, and strikes the sub.
+        Assert.True(Game.Until(() => shark.GetSharkState() == SharkState.wandering, 6.1f));
+        Enter();
         Assert.True(Game.Until(() => shark.GetSharkState() == SharkState.striking, 0.1f));
         Assert.True(Game.Until(() => sub.state.IsStunned, 2));
         Assert.Equal(SharkState.wandering, shark.GetSharkState());
         Assert.True((bool)Game.Get(shark, "_StrikeOnCooldown"));
+        Assert.Equal(turning, shark.Agent.angularSpeed);
+    }
 
-        // Stunned while wandering to a target, it wanders again after six seconds.
-        Game.Do("wait 0.1");
-        var torpedo = BoltNetwork.Instantiate(BoltPrefabs.Torpedo, new TorpedoSetupToken { playerId = 1 },
-            shark.transform.position + new Vector3(0, 0, 8), Quaternion.identity);
-        Assert.True(Game.Until(() => shark.GetSharkState() == SharkState.stunned, 2));
-        Assert.True(Game.Until(() => shark.GetSharkState() == SharkState.wandering, 6.1f));
-        var stunnedAt = shark.transform.position;
-        Game.Do("wait 1");
-        Assert.NotEqual(stunnedAt, shark.transform.position);
+    static void Pickup(PickupEvent evnt, int id, NetworkId by)
+    {
+        evnt.ID = id;
+        evnt.PickedUpBy = by;
+        evnt.Send();
     }
 
     [Fact]
@@ -242,6 +256,15 @@ public class MatchTests
         Assert.DoesNotContain(true, (bool[])Game.Get(PowerupManager.Singleton, "occupiedLocations"));
         Game.Do("wait 1.1");
         Assert.False(powerup);
+
+        // A pickup by an entity that is no sub removes the powerup alone.
+        Game.Set(PowerupManager.Singleton, "nextSpawnTime", 0f);
+        Assert.True(Game.Until(() => (powerup = Object.FindObjectOfType<Powerup>()) && powerup.State == Powerup.PowerupState.Active, 2));
+        Pickup(PowerupPickupEvent.Create(), powerup.ID, Game.Me.entity.NetworkId);
+        Game.Do("wait 0.1");
+        Assert.False(powerup);
+        Assert.False(Game.Logged("NullReferenceException"));
+        Assert.DoesNotContain(true, (bool[])Game.Get(PowerupManager.Singleton, "occupiedLocations"));
     }
 
     [Fact]
@@ -284,9 +307,12 @@ public class MatchTests
         Assert.Equal(Treasure.TreasureState.PickedUp, treasure.State);
         Assert.Equal(treasure.treasureValue, Game.Me.state.Treasure);
         Assert.Equal(treasure.treasureScoreValue, Game.Me.state.Score);
+        // A second pickup of the same treasure, as from another player, is ignored.
+        Pickup(TreasurePickupEvent.Create(), treasure.ID, Game.Sub.entity.NetworkId);
         Game.Do("wait 1.1");
         Assert.False(treasure);
         Assert.True(spawned[1]);
+        Assert.False(Game.Logged("KeyNotFoundException"));
 
         Assert.True(Game.Until(() => Game.Controller.RoundState == State.RoundCountdown, 12));
         Assert.True(Game.Until(() => Game.Controller.IsRoundActive, 4));
@@ -341,6 +367,14 @@ public class MatchTests
         Game.Sub.transform.position = current.transform.position;
         Game.Do("wait 0.5");
         Assert.True(Vector3.Dot(body.velocity, current.targetForce) > 0.5f);
+
+        // Set to push every body, it pushes one whose collider sits on a child.
+        current.onlySubs = false;
+        var crate = new GameObject("Crate").AddComponent<Rigidbody>();
+        new GameObject("CratePart").AddComponent<BoxCollider>().transform.SetParent(crate.transform, false);
+        crate.transform.position = current.transform.position;
+        Game.Do("wait 0.5");
+        Assert.True(Vector3.Dot(crate.velocity, current.targetForce) > 0.5f);
 
         Object.FindObjectOfType<SpinningFan>().tweenController.ForceValue(0);
         Game.Do("wait 0.02");

@@ -87,6 +87,7 @@ public class TwoPeerTests
         Game.Do("click JoinButton");
         Assert.NotNull(GameObject.Find("LoadingText"));
         Assert.True(Game.Until(() => GameObject.Find("NoServersText"), 1));
+        Assert.False(Game.Find<UnityEngine.UI.Button>("JoinSessionButton").interactable);
         using (var ann = new Peer(Speed, "click HostButton", "type PlayerNameInput Ann", "type ServerNameInput Reef",
             "click StartHostButton", "wait 10", "click DetailsBackButton", "wait 5"))
         {

@@ -1,5 +1,6 @@
 // Jobs 13, 24, 25: the schooling behaviour assets, the Tweener and the protocol tokens.
 using System.Collections.Generic;
+using System.Linq;
 using Bolt;
 using UdpKit;
 using UnityEngine;
@@ -39,6 +40,9 @@ public class ValueTests
         composite.AlignWeight = composite.SeparationWeight = 0;
         Assert.True(Vector3.Distance(composite.CalculateMove(me, neighbours), new Vector3(3, 0, 1).normalized * school.MaxAccel) < 0.001f);
         Assert.NotEqual(sum, composite.CalculateMove(me, neighbours));
+        // A school swimming higher up is pulled the same way, with no vertical part.
+        foreach (var t in neighbours.Append(me.transform)) t.position += Vector3.up * 3;
+        Assert.True(Vector3.Distance(composite.CalculateMove(me, neighbours), new Vector3(3, 0, 1).normalized * school.MaxAccel) < 0.001f);
     }
 
     [Fact]
@@ -53,6 +57,7 @@ public class ValueTests
         Assert.Equal(0.5f, once.Value, 3);
         once.Update(5);
         Assert.Equal(1, once.Value, 3);
+        Assert.Equal(Tweener.TweenState.Stopped, once.State);
 
         var loop = new Tweener(2, Tweener.TweenRepeat.Loop);
         loop.StartIncrementing();
