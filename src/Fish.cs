@@ -107,23 +107,23 @@ public class Fish : Bolt.EntityEventListener<IFishState>
         Vector3 newForward = Vector3.zero;
         // Only colliders on layer 8 count as obstacles.
         int layerMask = 1 << 8; //fish walls
-        Vector3 rayLeft = Quaternion.AngleAxis(-_EyeAngle, new Vector3(0.0f, 1.0f, 0.0f)) * forward;
-        Vector3 rayRight = Quaternion.AngleAxis(_EyeAngle, new Vector3(0.0f, 1.0f, 0.0f)) * forward;
+        Vector3 rayLeft = Quaternion.AngleAxis(-_EyeAngle, Vector3.up) * forward;
+        Vector3 rayRight = Quaternion.AngleAxis(_EyeAngle, Vector3.up) * forward;
         RaycastHit hitLeft;
         RaycastHit hitRight;
-        bool rightHasHit = Physics.Raycast(location, rayLeft, out hitLeft, _SightRange, layerMask); //left ray
-        bool leftHasHit = Physics.Raycast(location, rayRight, out hitRight, _SightRange, layerMask); //right ray
+        bool leftHasHit = Physics.Raycast(location, rayLeft, out hitLeft, _SightRange, layerMask); //left ray
+        bool rightHasHit = Physics.Raycast(location, rayRight, out hitRight, _SightRange, layerMask); //right ray
         
         // No hit returns a zero vector, which Move treats as no avoidance.
-        if (!rightHasHit && !leftHasHit)
+        if (!leftHasHit && !rightHasHit)
             return newForward;
 
         Vector3 forceDir = forward;
-        if (leftHasHit != rightHasHit) //exactly one of them hit something, turn away from that side
+        if (rightHasHit != leftHasHit) //exactly one of them hit something, turn away from that side
         {
-            outDistToObstacle = leftHasHit ? hitRight.distance : hitLeft.distance;
-            forceDir = leftHasHit ? -right : right;
-            if (leftHasHit)
+            outDistToObstacle = rightHasHit ? hitRight.distance : hitLeft.distance;
+            forceDir = rightHasHit ? -right : right;
+            if (rightHasHit)
             {
                 Debug.DrawLine(location, hitRight.point, Color.red);
             }
@@ -132,7 +132,7 @@ public class Fish : Bolt.EntityEventListener<IFishState>
                 Debug.DrawLine(location, hitLeft.point, Color.blue);
             }
         }
-        else if (leftHasHit && rightHasHit) //both hit something, turn away from the closest
+        else if (rightHasHit && leftHasHit) //both hit something, turn away from the closest
         {
             float leftDist = hitLeft.distance;
             float rightDist = hitRight.distance;
