@@ -9,7 +9,7 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
     /// <summary>
     /// Flash timer set by the flash event; when Update counts it down the sub shows state.Color again.
     /// </summary>
-    float remaining = -1;
+    float flashTimeRemaining = -1;
 
     //constant variables that inflect how the sub moves.
     public float thrustMax = 0.5f;
@@ -212,9 +212,9 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
 
             // Force is thrust plus the per-frame increment, but thrust is never increased, so
             // force stays at about thrustAdd times deltaTime.
-            addThrust(thrust + (thrustAdd) * Time.deltaTime);
+            addThrust(thrust + thrustAdd * Time.deltaTime);
 
-            subPropeller.transform.Rotate(new Vector3(0, 1, 0), -propellerSpeed * Time.deltaTime, Space.Self);
+            subPropeller.transform.Rotate(Vector3.up, -propellerSpeed * Time.deltaTime, Space.Self);
         }
         //if there is no thrust, we want to stop moving, and set the thrust that is used for force back to 0.
         else
@@ -254,14 +254,14 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
 
     public override void OnEvent(FlashColorEvent flash)
     {
-        remaining = 0.2f;
+        flashTimeRemaining = 0.2f;
         if (bodyRenderer)
         {
             bodyRenderer.material.color = flash.FlashColor;
         }
     }
 
-    public override void OnEvent(PlayerStunEvent flash)
+    public override void OnEvent(PlayerStunEvent evnt)
     {
         if (entity.IsOwner)
         {
@@ -283,7 +283,7 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
                 {
                     bubblesEmission.enabled = true;
                 }
-                subPropeller.transform.Rotate(new Vector3(0, 1, 0), -propellerSpeed * Time.deltaTime, Space.Self);
+                subPropeller.transform.Rotate(Vector3.up, -propellerSpeed * Time.deltaTime, Space.Self);
             }
             else
             {
@@ -307,7 +307,7 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
             }
         }
 
-        if (remaining > 0 && (remaining -= Time.deltaTime) <= 0)
+        if (flashTimeRemaining > 0 && (flashTimeRemaining -= Time.deltaTime) <= 0)
         {
             ColorChanged();
         }
@@ -348,9 +348,9 @@ public class SubmarineEntity : EntityEventListener<ISubmarineState>
         stunSound.Play();
     }
 
-    void OnCollisionEnter(Collision collider)
+    void OnCollisionEnter(Collision collision)
     {
-        SubmarineEntity submarine = collider.gameObject.GetComponent<SubmarineEntity>();
+        SubmarineEntity submarine = collision.gameObject.GetComponent<SubmarineEntity>();
         if (submarine != null)
         {
             triggerFlashEvent();
