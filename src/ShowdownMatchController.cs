@@ -19,15 +19,15 @@ public class ShowdownMatchController : Bolt.EntityEventListener<IMatchState>
     //
     public static ShowdownMatchController Singleton { get; private set; }
     private static Action<ShowdownMatchController> SingletonReadyHACK;
-    public static void RegisterSingletonReadyHACK(Action<ShowdownMatchController> frick_heck)
+    public static void RegisterSingletonReadyHACK(Action<ShowdownMatchController> callback)
     {
         if (Singleton != null)
         {
-            frick_heck(Singleton);
+            callback(Singleton);
             return;
         }
 
-        SingletonReadyHACK += frick_heck;
+        SingletonReadyHACK += callback;
     }
 
     [SerializeField, Min(0), Tooltip("Length of the pre-round countdown in seconds")]
