@@ -75,20 +75,18 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
           }
           break;
         case SharkState.hunting:
-          Vector3 targetFlatPosition = _Target.position;
-          Vector3 targetAtSameHeight = new Vector3(targetFlatPosition.x, 0.0f, targetFlatPosition.z);
           Agent.SetDestination(_Target.position);
           break;
         case SharkState.striking:
           Vector3 sharkUpVector = transform.TransformDirection(Vector3.up);
           Vector3 vecBetweenSharkAndTarget = transform.position - _Target.position;
-          // z is the cosine between the shark's up axis and the target-to-shark direction; below
+          // upDot is the cosine between the shark's up axis and the target-to-shark direction; below
           // -0.4 the target lies well to the shark's up side.
-          float z = Vector3.Dot(sharkUpVector.normalized, vecBetweenSharkAndTarget.normalized);
+          float upDot = Vector3.Dot(sharkUpVector.normalized, vecBetweenSharkAndTarget.normalized);
           _SecondsSinceStrikeStart += Time.deltaTime;
           // Either exit, 4 seconds or the target that far up, starts the cooldown through
           // EndStrike.
-          if (_SecondsSinceStrikeStart > 4.0f || z < -0.4)
+          if (_SecondsSinceStrikeStart > 4.0f || upDot < -0.4)
           {
             //missed, just rejoin the fray
             EndStrike();
@@ -139,8 +137,8 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
     private void ChooseNextTarget()
     {
       Debug.Log("choosing target");
-      List<WanderPoint> weightedPoints = WanderPointManager.SharedInstance.GetPointsBasedOnValidRegions(ValidRegions);
-      if (weightedPoints.Count <= 0)
+      List<WanderPoint> validPoints = WanderPointManager.SharedInstance.GetPointsBasedOnValidRegions(ValidRegions);
+      if (validPoints.Count <= 0)
       {
         return;
       }
@@ -149,15 +147,15 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
       WanderPoint chosenPoint = null;
       // The nearest point not in _RecentTargets wins.
       float distanceToChosenPoint = 0.0f;
-      foreach (WanderPoint weightedPoint in weightedPoints)
+      foreach (WanderPoint validPoint in validPoints)
       {
-        if(_RecentTargets.Contains(weightedPoint.transform))
+        if(_RecentTargets.Contains(validPoint.transform))
           continue;
         
-        float checkedPointDistance = Vector3.Distance(weightedPoint.transform.position, transform.position);
+        float checkedPointDistance = Vector3.Distance(validPoint.transform.position, transform.position);
         if (chosenPoint == null || checkedPointDistance < distanceToChosenPoint)
         {
-          chosenPoint = weightedPoint;
+          chosenPoint = validPoint;
           distanceToChosenPoint = checkedPointDistance;
         }
       }
@@ -167,7 +165,7 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
       {
         _RecentTargets.Clear();
         // Falls back to the first listed point, which SetTarget adds to the emptied memory.
-        chosenPoint = weightedPoints[0];
+        chosenPoint = validPoints[0];
       }
 
       SetTarget(chosenPoint.transform);
@@ -236,12 +234,12 @@ public class Shark : Bolt.EntityEventListener<ISharkState>
       //more dot product = more attack odds
       Vector3 sharkUpVector = transform.TransformDirection(Vector3.up);
       Vector3 vecBetweenSharkAndTarget = transform.position - inPlayerSub.transform.position;
-      float z = Vector3.Dot(sharkUpVector.normalized, vecBetweenSharkAndTarget.normalized);
+      float upDot = Vector3.Dot(sharkUpVector.normalized, vecBetweenSharkAndTarget.normalized);
 
-      // Here z is in [-1, 0), so 1.5 + z scales the odds by 0.5 to 1.5; z = -0.2 gives 1.3.
-      if (z < 0.0f)
+      // Here upDot is in [-1, 0), so 1.5 + upDot scales the odds by 0.5 to 1.5; upDot = -0.2 gives 1.3.
+      if (upDot < 0.0f)
       {
-        attackOdds *= 1.5f + z;
+        attackOdds *= 1.5f + upDot;
       }
 
       //recently targetted playerws have lower odds of being attacked
