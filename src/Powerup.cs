@@ -123,8 +123,8 @@ public class Powerup : MonoBehaviour
         Debug.Log(string.Format("Powerup picked up by our player! (Sub id = {0}, ownedPlayer id = {1})",
                 sub.PlayerID, ownedPlayer.ID));
 
-        var subbb = ownedPlayer.state.Submarine.GetComponent<SubmarineEntity>();
-        subbb.ActivatePowerup(typeIdx);
+        var ownedSub = ownedPlayer.state.Submarine.GetComponent<SubmarineEntity>();
+        ownedSub.ActivatePowerup(typeIdx);
 
         PowerupPickupEvent evnt = PowerupPickupEvent.Create();
         evnt.ID = ID;

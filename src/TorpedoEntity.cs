@@ -70,8 +70,8 @@ public class TorpedoEntity : Bolt.EntityEventListener<ITorpedoState>
 
         if (Time.time <= expansionTimer)
         {
-            float x = Mathf.Lerp(0.01f, 1f, (Time.time - awakeTime)/spawnTime);
-            transform.localScale = new Vector3(x, x, x);
+            float scale = Mathf.Lerp(0.01f, 1f, (Time.time - awakeTime)/spawnTime);
+            transform.localScale = new Vector3(scale, scale, scale);
         }
         else
         {
@@ -79,12 +79,12 @@ public class TorpedoEntity : Bolt.EntityEventListener<ITorpedoState>
         }
     }
 
-    private void OnCollisionEnter(Collision collider)
+    private void OnCollisionEnter(Collision collision)
     {
-        if (collider.gameObject.GetComponent<SubmarineEntity>() != null)
+        if (collision.gameObject.GetComponent<SubmarineEntity>() != null)
         {
 
-            SubmarineEntity subThatIsHit = collider.gameObject.GetComponent<SubmarineEntity>(); ;
+            SubmarineEntity subThatIsHit = collision.gameObject.GetComponent<SubmarineEntity>();
             if (subThatIsHit.PlayerID != owningPlayerId)
             {
                 var evnt = PlayerStunEvent.Create(subThatIsHit.entity);
@@ -94,9 +94,9 @@ public class TorpedoEntity : Bolt.EntityEventListener<ITorpedoState>
             BoltNetwork.Destroy(this.gameObject);
         }
 
-        else if (collider.gameObject.GetComponent<Shark>() != null)
+        else if (collision.gameObject.GetComponent<Shark>() != null)
         {
-            Shark sharkThatIsHit = collider.gameObject.GetComponent<Shark>();
+            Shark sharkThatIsHit = collision.gameObject.GetComponent<Shark>();
 
             sharkThatIsHit.ApplyStun();
             BoltNetwork.Destroy(this.gameObject);

@@ -23,8 +23,7 @@ public class TreasureSpawnVolume : MonoBehaviour {
     }
 
     public Vector3 GetRandomPosition() {
-        var randomPos = RandomPointInCollider(spawnVolume);
-        return randomPos;
+        return RandomPointInCollider(spawnVolume);
     }
 
     /// <summary>
@@ -32,20 +31,20 @@ public class TreasureSpawnVolume : MonoBehaviour {
     /// unchanged, meaning it lies inside the collider. After five failed retries it returns the
     /// collider's transform position.
     /// </summary>
-    public static Vector3 RandomPointInCollider(Collider bounds, int recursionLevel=0) {
+    public static Vector3 RandomPointInCollider(Collider volume, int recursionLevel=0) {
         var position = new Vector3(
-            Random.Range(bounds.bounds.min.x, bounds.bounds.max.x),
-            Random.Range(bounds.bounds.min.y, bounds.bounds.max.y),
-            Random.Range(bounds.bounds.min.z, bounds.bounds.max.z)
+            Random.Range(volume.bounds.min.x, volume.bounds.max.x),
+            Random.Range(volume.bounds.min.y, volume.bounds.max.y),
+            Random.Range(volume.bounds.min.z, volume.bounds.max.z)
         );
          
-        if (position != bounds.ClosestPoint(position) && recursionLevel < 5) {
-            position = RandomPointInCollider(bounds, recursionLevel + 1);
+        if (position != volume.ClosestPoint(position) && recursionLevel < 5) {
+            position = RandomPointInCollider(volume, recursionLevel + 1);
         }
         else if (recursionLevel >= 5) {
             Debug.LogError(string.Format("Failed to spawn a point in collider \"{0}\" - hit maximum number of tries {1}. Is the collider configured properly?",
-                bounds.name, 5));
-            return bounds.transform.position;
+                volume.name, 5));
+            return volume.transform.position;
         }
         return position;
     }
