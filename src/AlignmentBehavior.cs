@@ -16,7 +16,7 @@ public class AlignmentBehavior : SchoolingBehavior
         Vector3 alignMove = Vector3.zero;
         foreach (Transform t in inNeighbors)
         {
-            alignMove += t.transform.forward;
+            alignMove += t.forward;
         }
 
         alignMove /= inNeighbors.Count;

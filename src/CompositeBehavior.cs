@@ -12,7 +12,7 @@ public class CompositeBehavior : SchoolingBehavior
     {
         // Sum of weighted steering terms; the total is not clamped, so weights above 1 can push it
         // past MaxAccel.
-        return Vector3.zero + Align(inFish, inNeighbors)*AlignWeight + Cohesion(inFish, inNeighbors)*CohesionWeight + Separation(inFish, inNeighbors)*SeparationWeight;
+        return Align(inFish, inNeighbors)*AlignWeight + Cohesion(inFish, inNeighbors)*CohesionWeight + Separation(inFish, inNeighbors)*SeparationWeight;
     }
 
     private Vector3 Align(Fish inFish, List<Transform> inNeighbors)
@@ -24,7 +24,7 @@ public class CompositeBehavior : SchoolingBehavior
         Vector3 alignMove = Vector3.zero;
         foreach (Transform t in inNeighbors)
         {
-            alignMove += t.transform.forward;
+            alignMove += t.forward;
         }
 
         alignMove /= inNeighbors.Count;

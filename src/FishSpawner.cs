@@ -53,13 +53,13 @@ public class FishSpawner : MonoBehaviour
     {
         // Range with int bounds excludes the max, so the index stays inside spawnLocations. An
         // empty array would throw here.
-        int randomLocations = UnityEngine.Random.Range(0, spawnLocations.Length);
+        int randomLocation = UnityEngine.Random.Range(0, spawnLocations.Length);
 
         // randomX and randomZ are computed but the position comes from the chosen spawn location.
         float randomX = UnityEngine.Random.Range(minX, maxX);
         float randomZ = UnityEngine.Random.Range(minZ, maxZ);
 
-        Vector3 position = spawnLocations[randomLocations].position;
+        Vector3 position = spawnLocations[randomLocation].position;
         // Schools live on the XZ plane, so height is flattened to zero.
         position.y = 0f;
 

@@ -184,7 +184,7 @@ public class School : MonoBehaviour
         Vector3 alignment = Vector3.zero;
         foreach (Fish fish in _AllFish)
         {
-            alignment += fish.gameObject.transform.forward;
+            alignment += fish.transform.forward;
         }
 
         alignment /= _AllFish.Count;

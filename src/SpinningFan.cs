@@ -15,9 +15,9 @@ public class SpinningFan : MonoBehaviour
     {
         tweenController.Initialize();
         // All currents share this one tween, so their strength follows the fan's spin factor.
-        foreach (Current fan in currents)
+        foreach (Current current in currents)
         {
-            fan.TweenController = tweenController;
+            current.TweenController = tweenController;
         }
     }
 
