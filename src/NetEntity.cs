@@ -154,7 +154,7 @@ public class NetEntity : Bolt.EntityEventListener<INetState>
             // Skips the local player's own net. Self-crossing is handled instead by
             // WouldSelfIntersect.
             if (playerEntity == NetworkCore.OwnedPlayerEntity) continue;
-            BoltEntity netEntity = playerEntity.GetComponent<PlayerEntity>().state.Net;
+            BoltEntity netEntity = playerEntity.state.Net;
             if (netEntity && IsCuttingOtherNet(netEntity))
             {
                 airCut.Play();
@@ -347,10 +347,10 @@ public class NetEntity : Bolt.EntityEventListener<INetState>
 
             // first segment is from the intersection to the final point of the new loop
 
-            Vector2 load = state.Points[plEndPrev];
-            Vector2 unload = state.Points[intersectIndex];
+            Vector2 closingStart = state.Points[plEndPrev];
+            Vector2 closingEnd = state.Points[intersectIndex];
 
-            if (DoSegmentsIntersect(load, unload, fishPosition, fishSegmentB))
+            if (DoSegmentsIntersect(closingStart, closingEnd, fishPosition, fishSegmentB))
             {
                 intersectCounter++;
             }
@@ -362,12 +362,12 @@ public class NetEntity : Bolt.EntityEventListener<INetState>
                 int a = wrapIndex - 1 < 0 ? state.Points.Length - 1 : wrapIndex - 1;
                 int b = wrapIndex;
 
-                Vector2 load2 = state.Points[a];
-                Vector2 unload2 = state.Points[b];
+                Vector2 edgeStart = state.Points[a];
+                Vector2 edgeEnd = state.Points[b];
 
                 fishSegmentB = new Vector2(100000f, fishPosition.y);
 
-                if (DoSegmentsIntersect(load2, unload2, fishPosition, fishSegmentB))
+                if (DoSegmentsIntersect(edgeStart, edgeEnd, fishPosition, fishSegmentB))
                 {
                     intersectCounter++;
                 }
