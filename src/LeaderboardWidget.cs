@@ -34,8 +34,7 @@ public class LeaderboardWidget : MonoBehaviour {
     private void SetupTopPlayers() {
         topPlayers = new List<PlayerEntity>();
         foreach (KeyValuePair<int, PlayerEntity> kvp in NetworkCore.Players) {
-            var pld = kvp.Value;
-            topPlayers.Add(pld);
+            topPlayers.Add(kvp.Value);
         }
         //This is how we sort in a descending order, reversing around the .CompareTo() in the callbacks
         topPlayers.Sort((PlayerEntity a, PlayerEntity b) => { return -a.state.Score.CompareTo(b.state.Score); });

@@ -58,10 +58,10 @@ public class LobbyDetails : LobbySubmenu {
         detailsElements.Clear();
 
         //Insert a new player element for each player
-        foreach (var pld in NetworkCore.Players.Values) {
+        foreach (var player in NetworkCore.Players.Values) {
             GameObject obj = Instantiate(detailsPrefab, Vector3.zero, Quaternion.identity, playersContainer);
             var details = obj.GetComponent<LobbyPlayerDetails>();
-            details.SetPlayer(pld);
+            details.SetPlayer(player);
             detailsElements.Add(details);
         }
     }

@@ -60,12 +60,12 @@ public class ShopUpgradeButton : MonoBehaviour, IPointerEnterHandler, IPointerEx
             this.hideForBottomText.gameObject.SetActive(false);
             this.bottomText.gameObject.SetActive(true);
 
-            this.bottomText.text = $"Reached Max Level!";
+            this.bottomText.text = "Reached Max Level!";
             this.UIButton.interactable = false;
             return;
         }
 
-        // Levels are indexed by level number, so index 0 is the starting level and never bought.
+        // Levels are indexed by level number; an unbought upgrade is at -1, so the first purchase is index 0.
         Upgrade.UpgradeLevel nextUpgrade = this.upgrade.Levels[nextLevel];
 
         this.costValue.text = nextUpgrade.Cost.ToString();
