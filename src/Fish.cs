@@ -115,11 +115,11 @@ public class Fish : Bolt.EntityEventListener<IFishState>
         bool rightHasHit = Physics.Raycast(location, rayRight, out hitRight, _SightRange, layerMask); //right ray
         
         // No hit returns a zero vector, which Move treats as no avoidance.
-        if (!leftHasHit && !rightHasHit)
+        if (!rightHasHit && !leftHasHit)
             return newForward;
 
         Vector3 forceDir = forward;
-        if (rightHasHit != leftHasHit) //exactly one of them hit something, turn away from that side
+        if (leftHasHit != rightHasHit) //exactly one of them hit something, turn away from that side
         {
             outDistToObstacle = rightHasHit ? hitRight.distance : hitLeft.distance;
             forceDir = rightHasHit ? -right : right;
@@ -132,7 +132,7 @@ public class Fish : Bolt.EntityEventListener<IFishState>
                 Debug.DrawLine(location, hitLeft.point, Color.blue);
             }
         }
-        else if (rightHasHit && leftHasHit) //both hit something, turn away from the closest
+        else if (leftHasHit && rightHasHit) //both hit something, turn away from the closest
         {
             float leftDist = hitLeft.distance;
             float rightDist = hitRight.distance;
